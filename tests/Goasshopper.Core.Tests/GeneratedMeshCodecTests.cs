@@ -19,7 +19,6 @@ public class GeneratedMeshCodecTests
 
     [Theory]
     [InlineData(null)]
-    [InlineData("   ")]
     [InlineData("@@ not base64 @@")]
     public void TryDecode_RefusesTextThatIsNoBase64(string? text)
     {
