@@ -55,13 +55,13 @@ public static class GoasshopperGenerator
         var vertices = new List<MeshPoint>((opt.HeightSegments + 1) * opt.RadialSegments + 2);
         var faces = new List<MeshFace>(
             opt.RadialSegments * opt.HeightSegments * 2 + opt.RadialSegments * 2);
-        var ring = new int[opt.HeightSegments + 1, opt.RadialSegments];
+        var rings = new int[opt.HeightSegments + 1, opt.RadialSegments];
 
         for (var h = 0; h <= opt.HeightSegments; h++)
         {
             for (var r = 0; r < opt.RadialSegments; r++)
             {
-                ring[h, r] = vertices.Count;
+                rings[h, r] = vertices.Count;
                 vertices.Add(VertexFor(h, r, opt));
             }
         }
@@ -71,8 +71,8 @@ public static class GoasshopperGenerator
             for (var r = 0; r < opt.RadialSegments; r++)
             {
                 var next = (r + 1) % opt.RadialSegments;
-                faces.Add(new MeshFace(ring[h, r], ring[h, next], ring[h + 1, next]));
-                faces.Add(new MeshFace(ring[h, r], ring[h + 1, next], ring[h + 1, r]));
+                faces.Add(new MeshFace(rings[h, r], rings[h, next], rings[h + 1, next]));
+                faces.Add(new MeshFace(rings[h, r], rings[h + 1, next], rings[h + 1, r]));
             }
         }
 
@@ -83,8 +83,8 @@ public static class GoasshopperGenerator
         for (var r = 0; r < opt.RadialSegments; r++)
         {
             var next = (r + 1) % opt.RadialSegments;
-            faces.Add(new MeshFace(bottom, ring[0, next], ring[0, r]));
-            faces.Add(new MeshFace(top, ring[opt.HeightSegments, r], ring[opt.HeightSegments, next]));
+            faces.Add(new MeshFace(bottom, rings[0, next], rings[0, r]));
+            faces.Add(new MeshFace(top, rings[opt.HeightSegments, r], rings[opt.HeightSegments, next]));
         }
 
         return new GeneratedMesh(vertices, faces);
